@@ -1,0 +1,43 @@
+using Autodesk.AutoCAD.ApplicationServices.Core;
+using Autodesk.AutoCAD.EditorInput;
+
+namespace Autodesk.AutoCAD.MacroRecorder
+{
+    class PointFilterEventSource : EventSource
+    {
+        /// <summary>
+        /// Point history from the previous filter callback, shared by all instances.
+        /// </summary>
+        public static PointHistoryBits PointBits;
+        public static bool Point2DActive;
+
+
+        static void m_PointFilter(object sender, PointFilterEventArgs e)
+        {
+            // Point2DActive reflects the history seen before this callback: true only when both X
+            // and Y were still pending, then the current history is stored for next time.
+            PointHistoryBits bitsToCheck = PointHistoryBits.XPending | PointHistoryBits.YPending;
+            if ((PointBits & bitsToCheck) == bitsToCheck)
+            {
+                Point2DActive = true;
+            }
+            else
+            {
+                Point2DActive = false;
+            }
+            PointBits = e.Context.History;
+        }
+
+        public override void EnableLowLevelMonitor()
+        {
+            // Bound to the document active at enable time; disable must run with the same active
+            // document or the handler stays attached.
+            Application.DocumentManager.MdiActiveDocument.Editor.PointFilter += new PointFilterEventHandler(m_PointFilter);
+        }
+
+        public override void DisableLowLevelMonitor()
+        {
+            Application.DocumentManager.MdiActiveDocument.Editor.PointFilter -= new PointFilterEventHandler(m_PointFilter);
+        }
+    }
+}
