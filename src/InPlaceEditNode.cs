@@ -319,3 +319,65 @@ namespace Autodesk.AutoCAD.MacroRecorder
         }
     }
 }
+
+namespace Autodesk.AutoCAD.MacroRecorder
+{
+    //
+    // InPlaceEditNode - the text and placement an in-place text edit recorded
+    abstract class InPlaceEditNode : CommonNode
+    {
+        public enum IPENodeType
+        {
+            MText,
+            MTextEdited,
+            ExtraTextCreated,
+        }
+
+        protected IPENodeType m_type;
+        protected string m_inPlaceEditString;
+        protected Point3d m_pt;
+        protected double m_textHeight;
+        protected double m_rotation;
+        protected string m_styleName;
+
+        protected InPlaceEditNode() : base() { }
+
+        protected InPlaceEditNode(IPEEventArgs e)
+            : base()
+        {
+            m_type = (IPENodeType)(int)e.Type;
+        }
+
+        protected override void BagExchangeData(bool bSave)
+        {
+            base.BagExchangeData(bSave);
+            BagExchangeDataHelper("m_type", ref this.m_type, bSave);
+            BagExchangeDataHelper("m_inPlaceEditString", ref this.m_inPlaceEditString, bSave);
+            BagExchangeDataHelper("m_pt", ref this.m_pt, bSave);
+            BagExchangeDataHelper("m_textHeight", ref this.m_textHeight, bSave);
+            BagExchangeDataHelper("m_rotation", ref this.m_rotation, bSave);
+            BagExchangeDataHelper("m_styleName", ref this.m_styleName, bSave);
+        }
+
+        protected IPENodeType NodeType
+        {
+            get { return m_type; }
+        }
+
+        protected string InPlaceEditString
+        {
+            get { return m_inPlaceEditString; }
+        }
+
+        /// <summary>
+        /// The text style of that name in the current drawing, or its current style when there is
+        /// none.
+        /// </summary>
+        protected ObjectId FindTextStyle(string styleName)
+        {
+            Database db = Util.curDb();
+            ObjectId id = db.GetTextStyleId(styleName);
+            return id.IsNull ? db.Textstyle : id;
+        }
+    }
+}

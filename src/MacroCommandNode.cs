@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace Autodesk.AutoCAD.MacroRecorder
 {
-    public class MacroCommandNode : CommonNode
+    public class MacroCommandNode : CommonNode, IMacroBaseNode
     {
         protected String m_name = "";
 

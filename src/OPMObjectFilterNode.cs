@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using AutoCAD = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using AC = Autodesk.AutoCAD.ApplicationServices.Core;
 using ACE = Autodesk.AutoCAD.EditorInput;
-using ACGI = Autodesk.AutoCAD.GraphicsInterface;
 using ACD = Autodesk.AutoCAD.DatabaseServices;
 using ACG = Autodesk.AutoCAD.Geometry;
 namespace Autodesk.AutoCAD.MacroRecorder

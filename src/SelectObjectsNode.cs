@@ -508,7 +508,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
                     InvokeStatus ret;
                     do
                     {
-                        ret = await CmdUtil.PauseForInputAsync(this);
+                        ret = await CmdUtil.PauseForInputAsync(this) == PromptStatus.Cancel ? InvokeStatus.Cancel : InvokeStatus.OK;
                         if (ret == InvokeStatus.Cancel)
 						    return InvokeStatus.Cancel;
                     } while (Util.IsSelectionActive == true);

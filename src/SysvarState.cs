@@ -8,12 +8,9 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.JsonSerializable;
-using Autodesk.AutoCAD.PlottingServices;
 using Autodesk.AutoCAD.Runtime;
 
 
-using Autodesk.AutoCAD.Windows.Data;
-using Autodesk.AutoCAD.DatabaseServices.Filters;
 
 using AcReg = Autodesk.AutoCAD.Windows.ToolPalette;
 
@@ -29,7 +26,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
         public SysvarState()
         {
         }
-        public SysvarState(string key, object overrideValue, bool bForceDefault) : base(overrideValue, bForceDefault)
+        public SysvarState(string key, object overrideValue, bool bForceDefault = false) : base(overrideValue, bForceDefault)
         {
             m_key = key;
 

@@ -21,13 +21,14 @@ namespace Autodesk.AutoCAD.MacroRecorder
 			// Creating the services instance on load makes the recorder ready before the first
 			// command.
 			RecorderServices.Instance();
+			ViewNode.SetDefaultViewChangeIsRelative();
 		}
 
 		void IExtensionApplication.Terminate()
 		{
 			// The macro list is saved only on unload, so a session that ends without Terminate
 			// keeps none of its changes.
-			Macros mgr = RecorderServices.Instance().Macros;
+			IMacroManager mgr = RecorderServices.Instance().Macros;
 			(mgr as MacroManager).UpdateRegistry();
 		}
 	}
