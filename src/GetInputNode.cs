@@ -84,7 +84,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
 
       private object ToValueType(object value)
       {
-         if (value == null || ValueType.IsInstanceOfType(value) || !(value is IConvertible))
+         if (value == null || !ValueType.IsPrimitive || !(value is int || value is double))
             return value;
          return Convert.ChangeType(value, ValueType, CultureInfo.InvariantCulture);
       }

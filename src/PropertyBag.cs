@@ -312,6 +312,8 @@ namespace Autodesk.AutoCAD.MacroRecorder
         /// </summary>
         public JsonNode ToJsonNode()
         {
+            // Saving inserts every field again, so the fields of an earlier save are dropped first.
+            m_list.Clear();
             PropExchangeData(true);
             JsonObject jNode = new JsonObject
             {
