@@ -1,7 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 
 using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.EditorInput;
+using Autodesk.AutoCAD.Internal.PreviousInput;
 using Autodesk.AutoCAD.MacroRecorder;
 using Autodesk.AutoCAD.Runtime;
 using Xunit;
@@ -51,6 +56,51 @@ namespace AcMr.Tests
         protected static IRecorderServices Services
         {
             get { return RecorderServices.Instance(); }
+        }
+
+        protected static GetInputEventArgs Input(InputType type, object value, bool relative = false)
+        {
+            return new GetInputEventArgs(type, "Prompt:", value, value == null ? PromptStatus.None : PromptStatus.OK) { IsRelative = relative };
+        }
+
+        protected static void Set(object node, string field, object value)
+        {
+            for (Type type = node.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (info != null)
+                {
+                    info.SetValue(node, value);
+                    return;
+                }
+            }
+            throw new ArgumentException(field);
+        }
+
+        protected static MacroNode Macro(params INode[] children)
+        {
+            MacroNode macro = new MacroNode("Test");
+            foreach (INode child in children)
+                macro.Children.Add(child);
+            return macro;
+        }
+
+        protected static T With<T>(T node, params INode[] children) where T : INode
+        {
+            foreach (INode child in children)
+                node.Children.Add(child);
+            return node;
+        }
+
+        /// <summary>
+        /// Plays the macro back and returns what the command line received meanwhile, messages
+        /// left out.
+        /// </summary>
+        protected List<object> Play(MacroNode macro, InvokeStatus expected = InvokeStatus.OK)
+        {
+            int start = Doc.Editor.CommandLine.Count;
+            Assert.Equal(expected, macro.InvokeAsync().GetAwaiter().GetResult());
+            return Doc.Editor.CommandLine.Skip(start).Where(item => !(item is string s && s.EndsWith("\n"))).ToList();
         }
     }
 }

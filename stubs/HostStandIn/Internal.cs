@@ -259,14 +259,27 @@ namespace Autodesk.AutoCAD.Internal
         }
 
         /// <summary>
-        /// Sets the property of that name on each object (of the filtered class, when one is given).
-        /// A property the objects lack or a value of the wrong type is invalid, one without a
-        /// setter is read-only.
+        /// Sets the property of that name on each object (of the filtered class, when one is given);
+        /// with no object it sets the drawing's setting, the system variable of that name. A
+        /// property the objects lack or a value of the wrong type is invalid, one without a setter
+        /// is read-only.
         /// </summary>
         public static OPMStatus InvokeOpmSetPropertyValue(IAcPiPropertyIdentifier property, object value, ObjectIdCollection objectIds, Guid entityClsid, OPMModeFlags flags)
         {
             if (property == null || string.IsNullOrEmpty(property.Name))
                 return OPMStatus.opmFailed;
+            if (objectIds.Count == 0)
+            {
+                try
+                {
+                    ApplicationServices.Core.Application.SetSystemVariable(property.Name, value);
+                    return OPMStatus.opmOK;
+                }
+                catch (Runtime.Exception)
+                {
+                    return OPMStatus.opmInvalidValue;
+                }
+            }
             foreach (ObjectId id in objectIds)
             {
                 DBObject obj = id.Object;
