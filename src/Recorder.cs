@@ -88,6 +88,9 @@ namespace Autodesk.AutoCAD.MacroRecorder
 
       public void StartRecording(INode rootNode)
       {
+         // A running recording keeps its root.
+         if (m_recording)
+            throw new System.InvalidOperationException("Already recording");
          // The root is stored before StartRecording runs and is cleared if it fails, so a failed
          // start leaves no root behind.
          m_rootNode = rootNode;

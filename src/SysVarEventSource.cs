@@ -5,8 +5,9 @@ using AcApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 namespace Autodesk.AutoCAD.MacroRecorder
 {
    /// <summary>
-   /// Records the system variables the user changes; changes the recorder makes itself, while it
-   /// handles an event or as its own *ACTRECORDSTATE, are not his.
+   /// Records the system variables the user changes. The recorder's own changes are not his: those
+   /// made while it handles an event, *ACTRECORDSTATE, and DYNMODE, which it turns off and back
+   /// for dynamic commands.
    /// </summary>
    internal class SysVarEventSource : EventSource
    {
@@ -18,7 +19,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
 
       private void Application_SystemVariableChanged(object sender, SystemVariableChangedEventArgs e)
       {
-         if (!IsDesirableEvent() || Manager.IsDispatching || e.Name == "*ACTRECORDSTATE")
+         if (!IsDesirableEvent() || Manager.IsDispatching || e.Name == "*ACTRECORDSTATE" || e.Name == "DYNMODE")
             return;
          FireRecordItem(new RecordEventArgs { Node = new SysvarNode(e.Name, AcApp.GetSystemVariable(e.Name)) });
       }

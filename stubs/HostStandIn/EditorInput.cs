@@ -297,6 +297,11 @@ namespace Autodesk.AutoCAD.EditorInput
         /// </summary>
         internal List<string> ActiveCommands { get; } = new List<string>();
 
+        /// <summary>
+        /// The command being announced as it starts, or null.
+        /// </summary>
+        internal string StartingCommand { get; private set; }
+
         public bool IsDragging { get; set; }
 
         public event PromptPointResultEventHandler PromptedForPoint;
@@ -356,7 +361,16 @@ namespace Autodesk.AutoCAD.EditorInput
                     string name = s.TrimStart('_', '.', '\'').ToUpperInvariant();
                     if (name.Length > 0)
                     {
-                        Monitor.RaiseCommandWillStart(Internal.Utils.DescribeCommand(name));
+                        // While it is announced the command is on the command stack, not yet in CMDNAMES.
+                        StartingCommand = name;
+                        try
+                        {
+                            Monitor.RaiseCommandWillStart(Internal.Utils.DescribeCommand(name));
+                        }
+                        finally
+                        {
+                            StartingCommand = null;
+                        }
                         ActiveCommands.Add(name);
                     }
                 }

@@ -210,11 +210,13 @@ namespace Autodesk.AutoCAD.Internal
         }
 
         /// <summary>
-        /// True when one of the active commands has one of the flags.
+        /// True when one of the commands on the stack, the starting one included, has one of the
+        /// flags.
         /// </summary>
         public static bool IsInCommandStack(CommandFlags flags)
         {
-            return ActiveCommands.Any(c => s_commands.TryGetValue(c, out CommandFlags f) && (f & flags) != 0);
+            IEnumerable<string> stack = ActiveCommands.Append(CurrentDocument?.Editor.StartingCommand).Where(c => c != null);
+            return stack.Any(c => s_commands.TryGetValue(c, out CommandFlags f) && (f & flags) != 0);
         }
 
         /// <summary>
