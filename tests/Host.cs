@@ -77,6 +77,40 @@ namespace AcMr.Tests
             throw new ArgumentException(field);
         }
 
+        protected IRecorder Recorder
+        {
+            get { return Services.GetDocumentData().MacroRecorder; }
+        }
+
+        protected CommandLineMonitor Monitor
+        {
+            get { return CommandLineMonitorServices.Instance().GetCommandLineMonitor(Doc); }
+        }
+
+        protected MacroNode Record(Action user)
+        {
+            MacroNode macro = new MacroNode("Recorded");
+            Recorder.StartRecording(macro);
+            user();
+            Recorder.StopRecording();
+            return macro;
+        }
+
+        protected void Type(params object[] items)
+        {
+            Doc.Editor.CommandAsync(items);
+        }
+
+        protected void Answer(InputType type, object value)
+        {
+            Monitor.RaiseGetInputEnded(Input(type, value));
+        }
+
+        protected static string[] Kinds(INode node)
+        {
+            return node.Children.Select(c => c.GetType().Name).ToArray();
+        }
+
         protected static MacroNode Macro(params INode[] children)
         {
             MacroNode macro = new MacroNode("Test");

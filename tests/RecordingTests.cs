@@ -17,40 +17,6 @@ namespace AcMr.Tests
 {
     public class RecordingTests : HostTest
     {
-        private IRecorder Recorder
-        {
-            get { return Services.GetDocumentData().MacroRecorder; }
-        }
-
-        private CommandLineMonitor Monitor
-        {
-            get { return CommandLineMonitorServices.Instance().GetCommandLineMonitor(Doc); }
-        }
-
-        private MacroNode Record(Action user)
-        {
-            MacroNode macro = new MacroNode("Recorded");
-            Recorder.StartRecording(macro);
-            user();
-            Recorder.StopRecording();
-            return macro;
-        }
-
-        private void Type(params object[] items)
-        {
-            Doc.Editor.CommandAsync(items);
-        }
-
-        private void Answer(InputType type, object value)
-        {
-            Monitor.RaiseGetInputEnded(Input(type, value));
-        }
-
-        private static string[] Kinds(INode node)
-        {
-            return node.Children.Select(c => c.GetType().Name).ToArray();
-        }
-
         [Fact]
         public void ALineCommandIsRecordedWithItsPointsAndEnter()
         {
