@@ -149,7 +149,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
                   {
                      string entityName = opmFilterNode.EntityName;
                      sErrMsg = string.Format(LocalResources.OPMERROR_FILTER_OBJECT_NOT_FOUND,
-                        entityName);
+                        entityName, Name);
                      return WannaContinue(ErrorType.Skippable, sErrMsg);
                   }
                }

@@ -109,11 +109,10 @@ namespace Autodesk.AutoCAD.MacroRecorder
          if ((RecorderServices.Instance().RecorderFlags & RecorderFlags.DisableAll) > 0)
             throw new System.InvalidOperationException("Recording is disabled");
 
-         // The skip counter is reset before the already-recording check, so this reset happens
-         // even when that check throws.
-         m_skipNodeCount = 0;
+         // The skip counter is reset only once a running recording is ruled out.
          if (m_recording)
             throw new System.InvalidOperationException("Already recording");
+         m_skipNodeCount = 0;
          if (m_rootNode == null)
             throw new System.NullReferenceException("No root node");
 

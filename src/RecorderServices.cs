@@ -254,11 +254,12 @@ namespace Autodesk.AutoCAD.MacroRecorder
          if (errObject == null)
             return InvokeStatus.Cancel;
 
-         // Only non-OK severities reach the handler. A null error or an OK severity cancels.
+         // Only non-OK severities reach the handler. A null error cancels; an OK severity is no
+         // error and playback goes on.
          if (errObject.Severity != InvokeStatus.OK)
             return errObject.HandleIt(bfromOPM);
 
-         return InvokeStatus.Cancel;
+         return InvokeStatus.OK;
       }
       #endregion IRecorderServices implementation
       #region RecorderServices common access

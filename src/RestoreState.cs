@@ -65,10 +65,9 @@ namespace Autodesk.AutoCAD.MacroRecorder
 			// if Continue Playback is hit, the system needs to restore state before pausing
 			if (mbRestoreMacroView)
 			{
-				// OSMODE is not restored here, so the value set during the pause stays after the
-				// using block ends.
 				mState.RestoreItem<ViewState>(StateFlag.Playback);
 			}
+			mState.RestoreItem("OSMODE", StateFlag.Playback);
 			mState.RestoreItem("DYNMODE", StateFlag.Playback);
 			mState.RestoreItem("TEXTEVAL", StateFlag.Playback);
 		}

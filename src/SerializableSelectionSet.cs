@@ -38,8 +38,8 @@ namespace Autodesk.AutoCAD.MacroRecorder
                 this.ExchangeField(0, ref temp, true);
             }
             else {
-                // Loading reads the list into temp but does not rebuild m_data from it.
                 this.ExchangeField(0, ref temp, false);
+                m_data = new SelectionSet(System.Linq.Enumerable.Select(temp, item => item.Data));
             }
         }
     }

@@ -75,8 +75,8 @@ namespace Autodesk.AutoCAD.MacroRecorder
     }
 
     /// <summary>
-    /// Numeric deltas add. Flip flags are ORed, so two flips of the same flag still report a flip,
-    /// though applying both deltas in turn would leave it unchanged.
+    /// Numeric deltas add. Flip flags combine as applying both deltas in turn would: two flips of
+    /// the same flag cancel out.
     /// </summary>
     public static SerializableViewDelta operator +(SerializableViewDelta a, SerializableViewDelta b)
     {
@@ -90,12 +90,12 @@ namespace Autodesk.AutoCAD.MacroRecorder
       c.md_LensLength = a.md_LensLength + b.md_LensLength;
       c.md_FrontClipDistance = a.md_FrontClipDistance + b.md_FrontClipDistance;
       c.md_BackClipDistance = a.md_BackClipDistance + b.md_BackClipDistance;
-      // Example: a flips perspective and b flips it back; c still marks perspective as changed.
-      c.mPerspectiveEnabled_changed = a.mPerspectiveEnabled_changed || b.mPerspectiveEnabled_changed;
-      c.mFrontClipEnabled_changed = a.mFrontClipEnabled_changed || b.mFrontClipEnabled_changed;
-      c.mBackClipEnabled_changed = a.mBackClipEnabled_changed || b.mBackClipEnabled_changed;
-      c.mFrontClipAtEye_changed = a.mFrontClipAtEye_changed || b.mFrontClipAtEye_changed;
-      c.mPaperSpaceView_changed = a.mPaperSpaceView_changed || b.mPaperSpaceView_changed;
+      // Example: a flips perspective and b flips it back; c leaves perspective unchanged.
+      c.mPerspectiveEnabled_changed = a.mPerspectiveEnabled_changed ^ b.mPerspectiveEnabled_changed;
+      c.mFrontClipEnabled_changed = a.mFrontClipEnabled_changed ^ b.mFrontClipEnabled_changed;
+      c.mBackClipEnabled_changed = a.mBackClipEnabled_changed ^ b.mBackClipEnabled_changed;
+      c.mFrontClipAtEye_changed = a.mFrontClipAtEye_changed ^ b.mFrontClipAtEye_changed;
+      c.mPaperSpaceView_changed = a.mPaperSpaceView_changed ^ b.mPaperSpaceView_changed;
       return c;
     }
 

@@ -158,11 +158,14 @@ namespace Autodesk.AutoCAD.MacroRecorder
         }
 
         /// <summary>
-        /// showDialog is not checked here, so this dialog is always shown. The names are joined
+        /// When the dialog is suppressed, UseCurrentSettings is returned. The names are joined
         /// with ", " and appended to the dialog's content text, so an empty list appends nothing.
         /// </summary>
         public InconsistencyChoice Inconsistency(bool showDialog, List<string> nameList)
         {
+            if (!CheckShowDialog(showDialog))
+                return InconsistencyChoice.UseCurrentSettings;
+
             TaskDialog taskDlg = TaskDialog.CreateFromFile(AcadTaskDialogs.Source(),
                                                         AcadTaskDialogs.ActionRecorderInconsistency
                                                         );

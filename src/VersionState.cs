@@ -33,10 +33,9 @@ namespace Autodesk.AutoCAD.MacroRecorder
         // (i.e. 2024 to 2026 is different but 2021.2 and 2021.3 is not)
         public override bool HasChanged(StateFlag s1, StateFlag s2)
         {
-            // Comparing a state with itself returns true, so the same flag on both sides counts as
-            // changed.
+            // A state compared with itself has not changed.
             if (s1.Equals(s2))
-                return true;
+                return false;
 
             Version v1 = null, v2 = null;   
             

@@ -103,10 +103,10 @@ namespace Autodesk.AutoCAD.MacroRecorder
 
 		protected override async Task<InvokeStatus> InvokeAsyncImp()
 		{
-			// CVPORT 1 is compared against the view's paperspace flag, and any mismatch is only
-			// reported and playback goes on with OK.
-			bool bIsMdlViewpPort = (short)Application.GetSystemVariable("CVPORT") == 1;
-			if (mView.IsPaperspaceView != bIsMdlViewpPort)
+			// CVPORT 1 is the paper space viewport. A view of the other space is only reported, and
+			// playback goes on with OK.
+			bool bIsMdlViewpPort = (short)Application.GetSystemVariable("CVPORT") != 1;
+			if (mView.IsPaperspaceView == bIsMdlViewpPort)
 			{
 				if (bIsMdlViewpPort)
 				{
