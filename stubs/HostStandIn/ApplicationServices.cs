@@ -65,11 +65,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public event DocumentCollectionEventHandler DocumentCreated;
         public event DocumentCollectionEventHandler DocumentToBeDestroyed;
 
-        public int Count
-        {
-            get { return m_docs.Count; }
-        }
-
         public Document MdiActiveDocument
         {
             get { return m_active; }

@@ -150,9 +150,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public enum SubentityType
     {
         Null = 0,
-        Face = 1,
-        Edge = 2,
-        Vertex = 3,
     }
 
     public struct SubentityId
@@ -189,7 +186,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public enum OpenMode
     {
         ForRead = 0,
-        ForWrite = 1,
     }
 
     public abstract class DBObject : IDisposable
@@ -208,13 +204,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public bool IsWriteEnabled { get; internal set; }
 
-        public bool IsErased { get; private set; }
-
-        public void Erase()
-        {
-            IsErased = true;
-        }
-
         public void Dispose()
         {
         }
@@ -226,11 +215,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public enum AttachmentPoint
     {
-        TopLeft = 1,
-        TopCenter = 2,
-        MiddleCenter = 5,
         BaseLeft = 0,
-        BaseCenter = 12,
+        MiddleCenter = 5,
     }
 
     public enum LineSpacingStyle
@@ -406,7 +392,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return entity.ObjectId;
         }
 
-        public ObjectId AddTextStyle(string name)
+        private ObjectId AddTextStyle(string name)
         {
             TextStyleTableRecord style = new TextStyleTableRecord { Name = name };
             AddObject(style);
@@ -424,13 +410,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public ObjectId GetObjectId(bool createIfNotFound, Handle objHandle, int identifier)
         {
-            foreach (Entity entity in m_entities)
-                if (entity.Handle.Value == objHandle.Value)
-                    return entity.ObjectId;
-            foreach (TextStyleTableRecord style in m_styles.Values)
-                if (style.Handle.Value == objHandle.Value)
-                    return style.ObjectId;
-            return ObjectId.Null;
+            Entity found = m_entities.Find(e => e.Handle.Value == objHandle.Value);
+            return found != null ? found.ObjectId : ObjectId.Null;
         }
     }
 
@@ -504,7 +485,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased, bool forceOpenOnLockedLayer)
         {
             DBObject obj = id.Object;
-            if (obj == null || (obj.IsErased && !openErased))
+            if (obj == null)
                 throw new Runtime.Exception(Runtime.ErrorStatus.InvalidInput);
             return obj;
         }

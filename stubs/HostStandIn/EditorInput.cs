@@ -302,7 +302,7 @@ namespace Autodesk.AutoCAD.EditorInput
         /// </summary>
         internal string StartingCommand { get; private set; }
 
-        public bool IsDragging { get; set; }
+        public bool IsDragging { get; }
 
         public event PromptPointResultEventHandler PromptedForPoint;
         public event PromptPointResultEventHandler PromptedForCorner;
@@ -446,7 +446,7 @@ namespace Autodesk.AutoCAD.EditorInput
             foreach (Entity entity in m_doc.Database.Entities)
             {
                 Point3d at = entity is DBText text ? text.Position : entity is MText mtext ? mtext.Location : new Point3d(double.NaN, 0, 0);
-                if (!entity.IsErased && (at - pick).Length <= 1e-6)
+                if ((at - pick).Length <= 1e-6)
                     return new PromptEntityResult(PromptStatus.OK, entity.ObjectId);
             }
             return new PromptEntityResult(options.AllowNone ? PromptStatus.None : PromptStatus.Error, ObjectId.Null);

@@ -71,7 +71,7 @@ namespace Autodesk.AutoCAD.Internal
     }
 
     /// <summary>
-    /// The property palette set: its palettes and the active one are the session's.
+    /// The property palette set; the stand-in has one palette, the active one.
     /// </summary>
     public class AcPpPaletteSetClass : IAcPpPaletteSet
     {
@@ -80,18 +80,16 @@ namespace Autodesk.AutoCAD.Internal
             public string Name { get; set; }
         }
 
-        public static List<string> PaletteNames { get; } = new List<string> { "Properties" };
-
-        public static int ActiveIndex { get; set; }
+        private static readonly string[] s_paletteNames = { "Properties" };
 
         public int CurrentIndex
         {
-            get { return ActiveIndex; }
+            get { return 0; }
         }
 
         public IAcPpPalette GetPalette(int index)
         {
-            return index >= 0 && index < PaletteNames.Count ? new Palette { Name = PaletteNames[index] } : null;
+            return index >= 0 && index < s_paletteNames.Length ? new Palette { Name = s_paletteNames[index] } : null;
         }
     }
 
@@ -177,19 +175,19 @@ namespace Autodesk.AutoCAD.Internal
 
         public static ObjectId EntFirst()
         {
-            Entity first = Entities.FirstOrDefault(e => !e.IsErased);
+            Entity first = Entities.FirstOrDefault();
             return first != null ? first.ObjectId : ObjectId.Null;
         }
 
         public static ObjectId EntLast()
         {
-            Entity last = Entities.LastOrDefault(e => !e.IsErased);
+            Entity last = Entities.LastOrDefault();
             return last != null ? last.ObjectId : ObjectId.Null;
         }
 
         public static ObjectId EntNext(ObjectId entity, bool skipSubEnts)
         {
-            Entity next = Entities.FirstOrDefault(e => !e.IsErased && e.Handle.Value > entity.Handle.Value);
+            Entity next = Entities.FirstOrDefault(e => e.Handle.Value > entity.Handle.Value);
             return next != null ? next.ObjectId : ObjectId.Null;
         }
 

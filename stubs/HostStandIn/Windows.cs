@@ -7,17 +7,12 @@ namespace Autodesk.AutoCAD.Windows
 {
     public class Window
     {
-        private readonly IntPtr m_handle;
-
         public Window(IntPtr handle)
         {
-            m_handle = handle;
+            Handle = handle;
         }
 
-        public IntPtr Handle
-        {
-            get { return m_handle; }
-        }
+        public IntPtr Handle { get; }
     }
 }
 
@@ -31,31 +26,16 @@ namespace Autodesk.AutoCAD.Windows.ToolPalette
 
     public struct ToolItemInfo
     {
-        private readonly Guid m_itemId;
-        private readonly string m_name;
-        private readonly string m_description;
-
         public ToolItemInfo(Guid itemId, string name, string description)
         {
-            m_itemId = itemId;
-            m_name = name;
-            m_description = description;
+            ItemId = itemId;
+            Name = name;
+            Description = description;
         }
 
-        public Guid ItemId
-        {
-            get { return m_itemId; }
-        }
-
-        public string Name
-        {
-            get { return m_name; }
-        }
-
-        public string Description
-        {
-            get { return m_description; }
-        }
+        public Guid ItemId { get; }
+        public string Name { get; }
+        public string Description { get; }
     }
 
     public delegate void PickHandler(ValueType pTool, uint dwKeyState, TPOperationFlag tpOperationFlag, int index);
@@ -85,29 +65,17 @@ namespace Autodesk.AutoCAD.Windows.ToolPalette
 
         public void RaisePick(ToolItemInfo tool, uint keyState, TPOperationFlag flag, int index)
         {
-            PickHandler handler = Pick;
-            if (handler != null)
-            {
-                handler(tool, keyState, flag, index);
-            }
+            Pick?.Invoke(tool, keyState, flag, index);
         }
 
         public void RaiseDrag(ToolItemInfo tool, uint keyState, TPOperationFlag flag)
         {
-            DragHandler handler = Drag;
-            if (handler != null)
-            {
-                handler(tool, keyState, flag);
-            }
+            Drag?.Invoke(tool, keyState, flag);
         }
 
         public void RaiseDropPoint(Point3d point)
         {
-            DropPointHandler handler = DropPoint;
-            if (handler != null)
-            {
-                handler(point);
-            }
+            DropPoint?.Invoke(point);
         }
 
         /// <summary>
@@ -128,41 +96,30 @@ namespace Autodesk.AutoCAD.Windows.ToolPalette
 
 namespace Autodesk.Windows
 {
+    /// <summary>
+    /// No window can be shown here: a dialog keeps its text, and showing it answers Cancel (2).
+    /// </summary>
     public class TaskDialog
     {
-        // Button id of Cancel: no window can be shown on this machine, so every dialog is cancelled.
-        private const int CancelButtonId = 2;
-
-        private string m_contentText = string.Empty;
-
         private TaskDialog()
         {
         }
 
-        public string ContentText
-        {
-            get { return m_contentText; }
-            set { m_contentText = value; }
-        }
+        public string ContentText { get; set; } = "";
 
         public static TaskDialog CreateFromFile(string source, string taskDialogId)
         {
-            return CreateFromFile(source, taskDialogId, null);
+            return new TaskDialog();
         }
 
         public static TaskDialog CreateFromFile(string source, string taskDialogId, Dictionary<string, string> values)
         {
-            TaskDialog dialog = new TaskDialog();
-            if (values != null)
-            {
-                dialog.m_contentText = string.Join("\n", values.Values);
-            }
-            return dialog;
+            return new TaskDialog { ContentText = string.Join("\n", values.Values) };
         }
 
         public int Show(IntPtr hwndOwner)
         {
-            return CancelButtonId;
+            return 2;
         }
     }
 }
