@@ -67,7 +67,6 @@ namespace Autodesk.AutoCAD.MacroRecorder
       public string Name
       {
          get { return m_name; }
-         set { m_name = value; }
       }
 
       public State State
@@ -83,7 +82,6 @@ namespace Autodesk.AutoCAD.MacroRecorder
       public bool RestoreViewAtInput
       {
          get { return m_restoreViewAtInput; }
-         set { m_restoreViewAtInput = value; }
       }
 
       public SerializableSlimView LastView

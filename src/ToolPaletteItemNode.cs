@@ -52,11 +52,6 @@ namespace Autodesk.AutoCAD.MacroRecorder
          BagExchangeDataHelper("m_dropPointRecorded", ref m_dropPointRecorded, bSave);
       }
 
-      public string Name
-      {
-         get { return m_name; }
-      }
-
       public Point3d DropPoint
       {
          get { return m_dropPoint; }

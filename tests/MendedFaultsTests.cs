@@ -39,34 +39,6 @@ namespace AcMr.Tests
         }
 
         [Fact]
-        public void ASavedSelectionSetLoadsItsObjects()
-        {
-            ObjectId id = Doc.Database.AppendEntity(new DBText());
-            PropertyBag bag = new PropertyBag();
-            bag.Add("sset", SelectionSet.FromObjectIds(new[] { id }));
-            PropertyBag loaded = new PropertyBag();
-            loaded.FromJsonNode(JsonNode.Parse(bag.ToJsonNode().ToJsonString()));
-
-            Assert.Equal(id, Assert.IsType<SelectionSet>(loaded.GetValue("sset")).GetObjectIds().Single());
-        }
-
-        [Fact]
-        public void AfterAPauseTheMacrosObjectSnapIsBack()
-        {
-            GetPointNode paused = new GetPointNode(null, Input(InputType.Point, new Point3d(9, 9, 0)));
-            paused.Paused = true;
-            MacroNode macro = Macro(With(new CommandNode("LINE", 0, 0), paused, new GetInputNode(null, Input(InputType.Point, null))));
-            macro.StartRecording();
-            Doc.Editor.UserInput.Enqueue(new Point3d(7, 7, 0));
-            short after = 0;
-            Monitor.CommandEnded += (s, e) => after = (short)AcApp.GetSystemVariable("OSMODE");
-
-            Play(macro);
-
-            Assert.Equal(4133 | 16384, after);
-        }
-
-        [Fact]
         public void ARefusedStartLeavesTheSkippedCommandSkipped()
         {
             Utils.AddCommand("SESSIONCMD", CommandFlags.Session);

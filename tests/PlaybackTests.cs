@@ -281,11 +281,11 @@ namespace AcMr.Tests
             Doc.Editor.PromptedForPoint += (s, e) => during = new[] { "OSMODE", "DYNMODE", "TEXTEVAL" }.Select(v => (short)AcApp.GetSystemVariable(v)).ToArray();
             short[] after = null;
             CommandLineMonitorServices.Instance().GetCommandLineMonitor(Doc).CommandEnded +=
-                (s, e) => after = new[] { "DYNMODE", "TEXTEVAL" }.Select(v => (short)AcApp.GetSystemVariable(v)).ToArray();
+                (s, e) => after = new[] { "OSMODE", "DYNMODE", "TEXTEVAL" }.Select(v => (short)AcApp.GetSystemVariable(v)).ToArray();
 
             Assert.Equal(new object[] { "_.LINE", "1,1,0", new Point3d(7, 7, 0), "" }, Play(macro));
             Assert.Equal(new short[] { 4133, 3, 1 }, during);
-            Assert.Equal(new short[] { -3, 0 }, after);
+            Assert.Equal(new short[] { 4133 | 16384, -3, 0 }, after);
         }
     }
 }
