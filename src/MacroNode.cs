@@ -127,9 +127,9 @@ namespace Autodesk.AutoCAD.MacroRecorder
          if (status != InvokeStatus.OK)
             return status;
 
-         List<string> changed = m_state.Items.OfType<VersionState>()
-            .Where(item => item.HasChanged(StateFlag.Recording, StateFlag.Current)).Select(item => "Version").ToList();
-         if (changed.Count > 0 && RecorderServices.Instance().TaskDialogUtilities.Inconsistency(true, changed)
+         // A macro recorded on another major version asks the user whether to go on.
+         if (m_state.Items.OfType<VersionState>().Any(item => item.HasChanged(StateFlag.Recording, StateFlag.Current))
+            && RecorderServices.Instance().TaskDialogUtilities.Inconsistency(true, new List<string> { "Version" })
                == TaskDialogUtil.InconsistencyChoice.StopPlayback)
             return InvokeStatus.Cancel;
 
