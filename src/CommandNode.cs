@@ -100,7 +100,11 @@ namespace Autodesk.AutoCAD.MacroRecorder
          if (await StartCommandAsync(name) == PromptStatus.Cancel)
             return InvokeStatus.Cancel;
          if (!Paused)
-            return await InvokeChildrenAsync();
+         {
+            // An input that was skipped (Continue) ends the command as a success.
+            status = await InvokeChildrenAsync();
+            return status == InvokeStatus.Continue ? InvokeStatus.OK : status;
+         }
          return await CmdUtil.PauseWhileCommandIsInProgressAsync(this, name) == PromptStatus.OK ? InvokeStatus.OK : InvokeStatus.Cancel;
       }
    }

@@ -96,6 +96,8 @@ namespace Autodesk.AutoCAD.MacroRecorder
          m_enabled = false;
          foreach (EventSource source in m_sources)
             source.DisableLowLevelMonitor();
+         // A stopped recording leaves no tool-palette node waiting for the next one.
+         EventSource.TakeDelayedToolPaletteNode();
       }
 
       /// <summary>

@@ -107,11 +107,12 @@ namespace Autodesk.AutoCAD.MacroRecorder
                 if (newValue == null)
                     throw new ArgumentNullException("newValue");
 
-                // The first value, or one of the same type as the stored value, is kept as is; any
-                // other type is parsed as color text.
+                // The first value, or one of the same type as the stored value, is kept as is and
+                // replaces an Enter or Esc answer; any other type is parsed as color text.
                 if (m_data == null || m_data.GetType() == newValue.GetType())
                 {
                     m_data = newValue;
+                    m_isEnter = m_isCancel = false;
                     return;
                 }
                 string strValue = newValue.ToString().Trim();

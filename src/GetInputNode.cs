@@ -19,8 +19,8 @@ namespace Autodesk.AutoCAD.MacroRecorder
       private InputType m_inputType = InputType.String;
       private string m_prompt;
       private object m_defaultValue;
-      private bool m_isEnter;
-      private bool m_isCancel;
+      protected bool m_isEnter;
+      protected bool m_isCancel;
       private InputModes m_inputMode;
 
       public GetInputNode()

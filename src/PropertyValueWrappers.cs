@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text.Json.Nodes;
 
 using Autodesk.AutoCAD.Colors;
+using Autodesk.AutoCAD.Interop.Common;
 using Autodesk.AutoCAD.JsonSerializable;
 
 namespace Autodesk.AutoCAD.MacroRecorder
@@ -62,9 +63,15 @@ namespace Autodesk.AutoCAD.MacroRecorder
       {
       }
 
+      /// <summary>
+      /// Keeps the colour that the host's COM colour object carries.
+      /// </summary>
       public AcadColorType(object value)
       {
-         m_color = value as Color;
+         IAcadAcCmColor color = (IAcadAcCmColor)value;
+         m_color = color.ColorMethod == ColorMethod.ByColor
+            ? Color.FromRgb(color.Red, color.Green, color.Blue)
+            : Color.FromColorIndex(color.ColorMethod, color.ColorIndex);
       }
 
       public object Value

@@ -54,12 +54,13 @@ namespace Autodesk.AutoCAD.MacroRecorder
       }
 
       /// <summary>
-      /// The innermost active command, or "" when none runs.
+      /// The innermost active command, or "" when none runs; a command that is being announced
+      /// is not active yet.
       /// </summary>
       public static string CurrentCommand()
       {
-         Document doc = curDoc();
-         return doc != null ? doc.CommandInProgress : "";
+         string names = (string)AcApp.GetSystemVariable("CMDNAMES");
+         return names.Substring(names.LastIndexOf('\'') + 1);
       }
 
       public static bool IsCurrentCommand(string commandName)

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 
 using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Internal.PreviousInput;
 using Autodesk.AutoCAD.MacroRecorder;
@@ -75,6 +76,15 @@ namespace AcMr.Tests
                 }
             }
             throw new ArgumentException(field);
+        }
+
+        /// <summary>
+        /// Sets the command's extended flags in its settings key.
+        /// </summary>
+        protected static void SetCommandFlags(string command, ExtendedCommandFlags flags)
+        {
+            string root = HostApplicationServices.Current.MachineRegistryProductRootKey.Split(':')[0];
+            Registry.LocalMachine.CreateSubKey(root + "\\Applications\\AcMr\\Commands\\" + command).SetValue("ExtendedCommandFlags", (int)flags);
         }
 
         protected IRecorder Recorder

@@ -208,6 +208,30 @@ namespace AcMr.Tests
             Assert.Equal(new object[] { "5,5,0" }, Play(Macro(hit)));
         }
 
+        [Fact]
+        public void AnInputSkippedForWantOfASelectionEndsItsCommandAndPlaybackGoesOn()
+        {
+            DBText text = new DBText();
+            MacroNode macro = Record(() =>
+            {
+                Doc.Database.AppendEntity(text);
+                Doc.Editor.SetImpliedSelection(new ObjectIdCollection(new[] { text.ObjectId }));
+                Type("_ERASE");
+                Monitor.RaiseSelectionStarted(new SelectionStartedEventArgs(false, false));
+                Monitor.RaiseSelectionEnded(new SelectionEndedEventArgs(PromptStatus.OK, new ObjectIdCollection(new[] { text.ObjectId }), true));
+                Type("");
+                Doc.Editor.SetImpliedSelection(new ObjectIdCollection());
+                Type("_LINE");
+                Answer(InputType.Point, new Point3d(1, 2, 0));
+                Answer(InputType.Point, null);
+                Type("");
+            });
+            macro.Children.RemoveAt(0);
+
+            Assert.Equal(new object[] { "_.ERASE", "_.LINE", "1,2,0", "" }, Play(macro));
+            Assert.Contains(LocalResources.PLAYBACK_COMPLETE_MSG + "\n\n", Doc.Editor.CommandLine);
+        }
+
         private static PropertyInspectorNode Property(string name, object value)
         {
             return new PropertyInspectorNode(new AcPiPropertyIdentifierClass { Name = name, Categories = "General" }, value, 0);

@@ -1,11 +1,13 @@
 using System;
 using System.Linq;
 
+using Autodesk.AutoCAD.Colors;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Internal;
 using Autodesk.AutoCAD.Internal.PreviousInput;
 using Autodesk.AutoCAD.Internal.PropertyInspector;
+using Autodesk.AutoCAD.Interop.Common;
 using Autodesk.AutoCAD.Internal.Reactors;
 using Autodesk.AutoCAD.MacroRecorder;
 using Autodesk.AutoCAD.Windows.ToolPalette;
@@ -146,6 +148,38 @@ namespace AcMr.Tests
             Assert.True(dropped.DropPointRecorded);
             Assert.Equal(new Point3d(1, 2, 0), dropped.DropPoint);
             Assert.False(((ToolPaletteItemNode)macro.Children[1]).DropPointRecorded);
+        }
+
+        [Fact]
+        public void AToolHeldBackInACommandDoesNotOutliveItsRecording()
+        {
+            Record(() =>
+            {
+                Type("_-INSERT");
+                ToolReactorManager.Instance().RaisePick(new ToolItemInfo(Guid.NewGuid(), "Block", ""), 0, TPOperationFlag.Pick, 1);
+            });
+            Type("");
+
+            Assert.Equal(new[] { "CommandNode" }, Kinds(Record(() => Type("_REGEN", ""))));
+        }
+
+        [Fact]
+        public void APaletteColourEditIsRecordedSavedAndPlayedBack()
+        {
+            DBText text = new DBText();
+            Doc.Database.AppendEntity(text);
+            Doc.Editor.SetImpliedSelection(new ObjectIdCollection(new[] { text.ObjectId }));
+            foreach (IAcadAcCmColor color in new[] { new IAcadAcCmColor { ColorMethod = ColorMethod.ByAci, ColorIndex = 1 },
+                new IAcadAcCmColor { ColorMethod = ColorMethod.ByColor, Red = 10, Green = 20, Blue = 30 } })
+            {
+                MacroNode macro = new MacroNode();
+                macro.FromJsonNode(Record(() => PropertyInspectorEventManager.Instance().RaisePropertyChanged(PropertyChange("Color", color))).ToJsonNode());
+                Color recorded = (Color)((PropertyInspectorNode)macro.Children[0].Children[0]).Value;
+
+                Assert.Throws<PlatformNotSupportedException>(() => Play(macro));
+                Assert.Equal(color.ColorMethod == ColorMethod.ByColor ? "10,20,30" : "1", recorded.ToString());
+                Assert.Same(recorded, text.Color);
+            }
         }
 
         /// <summary>

@@ -79,8 +79,7 @@ namespace AcMr.Tests
         [Fact]
         public void ADynamicCommandRecordsWithDynamicInputOffUntilTheEnd()
         {
-            string root = HostApplicationServices.Current.MachineRegistryProductRootKey.Split(':')[0];
-            Registry.LocalMachine.CreateSubKey(root + "\\Applications\\AcMr\\Commands\\DYNCMD").SetValue("ExtendedCommandFlags", (int)ExtendedCommandFlags.Dynamic);
+            SetCommandFlags("DYNCMD", ExtendedCommandFlags.Dynamic);
             short during = 0;
             MacroNode macro = Record(() =>
             {
@@ -186,6 +185,22 @@ namespace AcMr.Tests
             Assert.Equal(new[] { "PickFirstNode", "CommandNode" }, Kinds(macro));
             PickFirstNode pickfirst = (PickFirstNode)macro.Children[0];
             Assert.True(pickfirst.RecordedValidSelection && pickfirst.UseInferredSelection);
+        }
+
+        [Fact]
+        public void APickfirstNodeTakesTheFlagsOfItsOwnCommand()
+        {
+            SetCommandFlags("PURGEOBJ", ExtendedCommandFlags.DisallowInferredSelection | ExtendedCommandFlags.DisallowMacroPickfirstSelection);
+            DBText text = new DBText();
+            MacroNode macro = Record(() =>
+            {
+                Doc.Database.AppendEntity(text);
+                Doc.Editor.SetImpliedSelection(new ObjectIdCollection(new[] { text.ObjectId }));
+                Type("_PURGEOBJ", "");
+            });
+
+            PickFirstNode pickfirst = (PickFirstNode)macro.Children[0];
+            Assert.False(pickfirst.CanUsePlaybackPickfirst || pickfirst.CanUseInferredSelection);
         }
     }
 }

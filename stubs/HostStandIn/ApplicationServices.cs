@@ -31,11 +31,11 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public List<string> ViewportCalls { get; } = new List<string>();
 
         /// <summary>
-        /// The innermost active command, or "" when none runs.
+        /// The command being announced, else the innermost active command, or "" when none runs.
         /// </summary>
         public string CommandInProgress
         {
-            get { return Editor.ActiveCommands.Count > 0 ? Editor.ActiveCommands[Editor.ActiveCommands.Count - 1] : ""; }
+            get { return Editor.StartingCommand ?? (Editor.ActiveCommands.Count > 0 ? Editor.ActiveCommands[Editor.ActiveCommands.Count - 1] : ""); }
         }
 
         public void CloseAndDiscard()

@@ -1,4 +1,5 @@
-// Stand-in for the CAD host's colour library: a colour value and a converter from its text forms.
+// Stand-in for the CAD host's colour library: a colour value, a converter from its text forms and
+// the COM colour object that the property palette hands as a colour property's value.
 using System;
 using System.ComponentModel;
 using System.Globalization;
@@ -90,5 +91,20 @@ namespace Autodesk.AutoCAD.Colors
                 return Color.FromRgb(rgb[0], rgb[1], rgb[2]);
             throw new ArgumentException("Not a colour: " + text);
         }
+    }
+}
+
+namespace Autodesk.AutoCAD.Interop.Common
+{
+    /// <summary>
+    /// The host's COM colour object; Information.TypeName reports it by this interface name.
+    /// </summary>
+    public class IAcadAcCmColor
+    {
+        public Colors.ColorMethod ColorMethod { get; set; }
+        public short ColorIndex { get; set; }
+        public byte Red { get; set; }
+        public byte Green { get; set; }
+        public byte Blue { get; set; }
     }
 }

@@ -211,6 +211,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public abstract class Entity : DBObject
     {
+        public Colors.Color Color { get; set; }
     }
 
     public enum AttachmentPoint
