@@ -48,9 +48,9 @@ namespace Autodesk.AutoCAD.MacroRecorder
 
             InvokeStatus ret = InvokeStatus.OK;
 
-            // Enter, cancel, typed text and paused steps replay through the base node; only a
-            // stored Color is replayed here, so m_data is taken as a Color below.
-            if (IsEnter || IsCancel || m_data is string || this.Paused)
+            // Enter, cancel, paused steps and any value that is not a Color (typed text, or none
+            // after a keyword answer) replay through the base node; only a Color is replayed here.
+            if (IsEnter || IsCancel || !(m_data is Color) || this.Paused)
                 return await base.InvokeAsyncImp();
 
             Color myColor = m_data as Color;
@@ -87,9 +87,9 @@ namespace Autodesk.AutoCAD.MacroRecorder
                 return base.GetValueAsString(bForDisplay);
             Color myColor = m_data as Color;
             // Reached only when m_data is neither a string nor a Color, for example null after an
-            // input that was not Enter or cancel.
+            // input that was not Enter or cancel; the base node then gives its text.
             if (myColor == null)
-                throw new ArgumentNullException("color");
+                return base.GetValueAsString(bForDisplay);
             if (myColor.HasColorName)
                 return myColor.ColorName;
             if (myColor.ColorMethod == ColorMethod.ByColor)

@@ -28,16 +28,19 @@ namespace Autodesk.AutoCAD.MacroRecorder
             PointBits = e.Context.History;
         }
 
+        // The editor of the document active at enable time; disable detaches from it even when
+        // another document is active by then.
+        Editor m_editor;
+
         public override void EnableLowLevelMonitor()
         {
-            // Bound to the document active at enable time; disable must run with the same active
-            // document or the handler stays attached.
-            Application.DocumentManager.MdiActiveDocument.Editor.PointFilter += new PointFilterEventHandler(m_PointFilter);
+            m_editor = Application.DocumentManager.MdiActiveDocument.Editor;
+            m_editor.PointFilter += new PointFilterEventHandler(m_PointFilter);
         }
 
         public override void DisableLowLevelMonitor()
         {
-            Application.DocumentManager.MdiActiveDocument.Editor.PointFilter -= new PointFilterEventHandler(m_PointFilter);
+            m_editor.PointFilter -= new PointFilterEventHandler(m_PointFilter);
         }
     }
 }

@@ -118,8 +118,8 @@ namespace Autodesk.AutoCAD.MacroRecorder
         throw new InvalidOperationException("No match property inspector dialog node found.");
       node.Value = e.Value;
 
-      // Throws if the dismissal carries a null value.
-      node.ValueAsString = e.Value.ToString();
+      // A dismissal with no value, such as a cancelled dialog, leaves the text null.
+      node.ValueAsString = e.Value?.ToString();
 
       RecordEventArgs ea = new RecordEventArgs();
       ea.Node = node;

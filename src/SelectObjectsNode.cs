@@ -642,9 +642,10 @@ namespace Autodesk.AutoCAD.MacroRecorder
                 {
                     long lPos = GetEntityOffset(startid, o) + lObjectHandleOffset;
 
-                    // Offset 0 means the object was not reachable by walking forward from the
-                    // start, so the whole inference is dropped.
-                    if (lPos == 0)
+                    // A bare start offset means the object was not reachable by walking forward
+                    // from the start (unless it is the first entity itself), so the whole
+                    // inference is dropped.
+                    if (lPos == lObjectHandleOffset && (lPos == 0 || o != startid))
                     {
                         // Okay, the object exists, but it's somewhere the playback mode can't get to 
                         // (including calls to “_Last”)

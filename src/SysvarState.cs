@@ -41,12 +41,18 @@ namespace Autodesk.AutoCAD.MacroRecorder
         {
             // The kind is read before the value because a sysvar may be text or a number, and each
             // needs its own deserialization.
-            JsonValueKind kind = jsonNode["m_overrideValue"].GetValueKind();
+            // A JSON null gives no node at all, so it is read as the Null kind.
+            JsonValueKind kind = jsonNode["m_overrideValue"]?.GetValueKind() ?? JsonValueKind.Null;
             object value = null;
             if (kind == JsonValueKind.String)
                 value = JsonHelper.DeserializeFromJson<string>(jsonNode["m_overrideValue"]);
             else if (kind == JsonValueKind.Number)
-                value = JsonHelper.DeserializeFromJson<short>(jsonNode["m_overrideValue"]);
+            {
+                // A number that fits 16 bits is a short, as most sysvars are; a wider whole number
+                // is an int, and any other number a double.
+                JsonElement number = JsonHelper.DeserializeFromJson<JsonElement>(jsonNode["m_overrideValue"]);
+                value = number.TryGetInt16(out short s) ? s : number.TryGetInt32(out int i) ? i : (object)number.GetDouble();
+            }
 
             // Any other kind, including null, leaves the override null, and Set then does nothing
             // for this key.

@@ -628,7 +628,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
             else
             {
                 //Send a message to the command line.
-                WriteMessage(errorStr);
+                WriteMessage("{0}", errorStr);
             }
         }
 

@@ -55,12 +55,12 @@ namespace Autodesk.AutoCAD.MacroRecorder
 
         void m_UcsDynamicOriginUpdate(object sender, UcsEventArgs e)
         {
-            if (!IsDesirableEvent())
+            // With no UCS change recorded since the last origin rewrite (lastNode is null), there
+            // is nothing to rewrite.
+            if (!IsDesirableEvent() || lastNode == null)
             {
                 return;
             }
-            // Assumes a UCS change has already set lastNode; after an origin rewrite it is null
-            // until the next change.
             lastNode.Playback = true;
             INode origin = Util.FindPreviousRecordedNode<INode>(lastNode);
             // Only a recorded 3D point is taken as the origin pick; anything else is treated as a

@@ -148,7 +148,8 @@ namespace Autodesk.AutoCAD.MacroRecorder
 
 			if (serializableSlimView != null)
 			{
-				serializableSlimView.SetToView(Application.DocumentManager.MdiActiveDocument.Editor.GetCurrentView());
+				using (ViewTableRecord curView = Application.DocumentManager.MdiActiveDocument.Editor.GetCurrentView())
+					serializableSlimView.SetToView(curView);
 			}
 
 			return invokeStatus;

@@ -144,9 +144,10 @@ namespace AcMr.Tests
         public void AColourIsSentByIndexByRgbAndByName()
         {
             MacroNode macro = Macro(new[] { Color.FromColorIndex(ColorMethod.ByAci, 5), Color.FromRgb(10, 20, 30), Color.FromNames("Red", "Book") }
-                .Select(c => new GetColorNode(null, Input(InputType.Color, c))).ToArray());
+                .Select(c => new GetColorNode(null, Input(InputType.Color, c)))
+                .Append(new GetColorNode(null, new GetInputEventArgs(InputType.Color, "Color:", null, PromptStatus.Keyword))).ToArray());
 
-            Assert.Equal(new object[] { "5", "_T", "10,20,30", "_CO", "Book", "Red" }, Play(macro));
+            Assert.Equal(new object[] { "5", "_T", "10,20,30", "_CO", "Book", "Red", "" }, Play(macro));
         }
 
         [Fact]

@@ -53,6 +53,21 @@ namespace AcMr.Tests
         }
 
         [Fact]
+        public void AnOriginUpdateThatChangesNoUcsKeepsThePick()
+        {
+            MacroNode macro = Record(() =>
+            {
+                Type("_UCS");
+                Answer(InputType.Keyword, "_O");
+                Answer(InputType.Point, new Point3d(0, 0, 0));
+                UcsEventManager.instance().RaiseDynamicOriginUpdate(Doc.Editor.CurrentUserCoordinateSystem);
+                Type("");
+            });
+
+            Assert.Equal(new[] { "GetInputNode", "GetPointNode" }, Kinds(macro.Children[0]));
+        }
+
+        [Fact]
         public void AVariableTheUserSetsIsRecorded()
         {
             MacroNode macro = Record(() => AcApp.SetSystemVariable("FILLETRAD", 1.5));
@@ -128,6 +143,20 @@ namespace AcMr.Tests
             Assert.Equal("Text", Assert.IsType<OPMObjectFilterNode>(filter).EntityName);
             Assert.Equal(2.5, Assert.IsType<PropertyInspectorNode>(Assert.Single(filter.Children)).Value);
             Assert.Contains(LocalResources.REMOVE_OPM_NODE + "\n", Doc.Editor.CommandLine);
+        }
+
+        [Fact]
+        public void ACancelledPropertyDialogIsEndedLikeAnyOther()
+        {
+            MacroNode macro = Record(() =>
+            {
+                PropertyInspectorEventManager.Instance().RaisePropertyDialogInvoked(PropertyChange("Pattern", "ANSI31"));
+                PropertyInspectorEventManager.Instance().RaisePropertyDialogDismissed(PropertyChange("Pattern", null));
+                Type("_REDRAW", "");
+            });
+
+            Assert.Equal(new[] { "PropertyPaletteNode", "CommandNode" }, Kinds(macro));
+            Assert.IsType<PropertyInspectorNode>(Assert.Single(macro.Children[0].Children));
         }
 
         [Fact]

@@ -163,6 +163,22 @@ namespace AcMr.Tests
         }
 
         [Fact]
+        public void InAnEmptyDrawingAnObjectTheWalkCannotReachDropsTheInference()
+        {
+            ObjectId elsewhere = new Database().AppendEntity(new DBText());
+            MacroNode macro = Record(() =>
+            {
+                Doc.Database.AppendEntity(new DBText());
+                Type("_MOVE");
+                Monitor.RaiseSelectionStarted(new SelectionStartedEventArgs(false, false));
+                Monitor.RaiseSelectionEnded(new SelectionEndedEventArgs(PromptStatus.OK, new ObjectIdCollection(new[] { elsewhere }), false));
+                Type("");
+            });
+
+            Assert.False(((SelectObjectsNode)macro.Children[0].Children[0]).UseInferredSelection);
+        }
+
+        [Fact]
         public void ALispCommandIsRecordedByItsLispName()
         {
             Utils.DefineLispFunction("C:DRAWIT");
