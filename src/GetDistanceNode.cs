@@ -112,7 +112,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
                     if (gpNode != null && gpNode.Relative)
                     {
                         Point3d basePoint = (Point3d)((ICommandLineNode)gpNode.GetRelativeBasePoint(false)).Data;
-                        Vector3d origVectwo = ((Point3d)gpNode.Data) - basePoint;
+                        Vector3d origVector = ((Point3d)gpNode.Data) - basePoint;
 
                         // In area and order modes the point is not rescaled; the typed distance is
                         // replayed instead.
@@ -132,10 +132,10 @@ namespace Autodesk.AutoCAD.MacroRecorder
 
                         // no scaling possible
                         if (Util.FuzzZero(dOrigValue))
-                            dOrigValue = origVectwo.Length;
+                            dOrigValue = origVector.Length;
                         // Scales the offset about the base point by new/orig; orig 2, new 6,
                         // offset (1,1,0) becomes (3,3,0).
-                        gpNode.SetValue(basePoint + origVectwo.TransformBy(Matrix3d.Scaling(dNewValue / dOrigValue, basePoint)));
+                        gpNode.SetValue(basePoint + origVector.TransformBy(Matrix3d.Scaling(dNewValue / dOrigValue, basePoint)));
                         m_bPlaybackChildren = true;
                     }
                 }

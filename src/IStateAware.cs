@@ -68,7 +68,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
         }
     }
 
-    public class MacroStatePrivider : DefaultStateProvider
+    public class MacroStateProvider : DefaultStateProvider
     {
         public override bool Setup(IStateAware node)
         {

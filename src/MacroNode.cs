@@ -14,7 +14,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
    /// The root of a macro. It keeps the settings it was recorded with, applies them while it plays
    /// back and gives the user his own back at the end.
    /// </summary>
-   [StateProviders(new Type[] { typeof(MacroStatePrivider) })]
+   [StateProviders(new Type[] { typeof(MacroStateProvider) })]
    public class MacroNode : CommonNode, IMacroNode, IStateAware
    {
       private string m_name = "";

@@ -15,7 +15,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
     {
         OPMObjectFilterEventManager m_OPMObjectFilter;
         Stack<OPMObjectFilterNode> m_objectFilterNodeStack = new Stack<OPMObjectFilterNode>();
-        public Stack<RecordEventArgs> m_eaPropertyPalatte   = new Stack<RecordEventArgs>();
+        public Stack<RecordEventArgs> m_eaPropertyPalette   = new Stack<RecordEventArgs>();
         Stack<RecordEventArgs> m_ea = new Stack<RecordEventArgs>();
         public OPMObjectFilterEventSource()
         {
@@ -36,7 +36,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
                 RecordEventArgs e1                              = new RecordEventArgs();
                 e1.Node                                         = new PropertyPaletteNode();
 
-                m_eaPropertyPalatte.Push(e1);
+                m_eaPropertyPalette.Push(e1);
                 FireRecordStart(e1);
             }
             // A new filter ends the previous filter node first and drops that node if it recorded
@@ -84,15 +84,15 @@ namespace Autodesk.AutoCAD.MacroRecorder
                     if (m_ea.Count >= 1)
                         FireRecordEnd(m_ea.Pop());
 
-                    if (m_eaPropertyPalatte.Count >= 1)
-                        FireRecordEnd(m_eaPropertyPalatte.Pop());
+                    if (m_eaPropertyPalette.Count >= 1)
+                        FireRecordEnd(m_eaPropertyPalette.Pop());
 
                     // The recursive removal can also remove the now empty property palette parent.
                     RemoveNode(m_objectFilterNodeStack.Pop(), true);
                 }
-                else if (m_objectFilterNodeStack.Count == 0 && ac is IPropertyPaletteNode && m_eaPropertyPalatte.Count >= 1)
+                else if (m_objectFilterNodeStack.Count == 0 && ac is IPropertyPaletteNode && m_eaPropertyPalette.Count >= 1)
                 {
-                    FireRecordEnd(m_eaPropertyPalatte.Pop());
+                    FireRecordEnd(m_eaPropertyPalette.Pop());
                 }
             }
 
@@ -149,9 +149,9 @@ namespace Autodesk.AutoCAD.MacroRecorder
                 m_ea.Clear();
             }
 
-            if (m_eaPropertyPalatte.Count != 0)
+            if (m_eaPropertyPalette.Count != 0)
             {
-                m_eaPropertyPalatte.Clear();
+                m_eaPropertyPalette.Clear();
             }
         }
     }

@@ -126,9 +126,9 @@ namespace Autodesk.AutoCAD.MacroRecorder
             }
 
             object sobj = null;
-            // TryCreateSeriliazableObject returns true for every mapped type. If the wrapper has
+            // TryCreateSerializableObject returns true for every mapped type. If the wrapper has
             // no matching constructor, the stored value is null.
-            if (SerializerUtil.TryCreateSeriliazableObject(value.GetType(), value, out sobj))
+            if (SerializerUtil.TryCreateSerializableObject(value.GetType(), value, out sobj))
             {
                 this[key] = sobj;
                 return;
@@ -155,7 +155,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
                 object nsobj = null;
                 // Wrapper types are the keys of SerializableTypeMap. Any other stored value is
                 // returned as is.
-                if (SerializerUtil.TryGetNonSeriliazableObject(tObj, obj, out nsobj))
+                if (SerializerUtil.TryGetNonSerializableObject(tObj, obj, out nsobj))
                     return nsobj;
                 return obj;
             }
@@ -210,7 +210,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
         /// exactly that drawing type. Returns false only when the type is not mapped. A null input
         /// with a mapped type gives true with a null result.
         /// </summary>
-        internal static bool TryCreateSeriliazableObject(Type nsType, object nsobj, out object sobj)
+        internal static bool TryCreateSerializableObject(Type nsType, object nsobj, out object sobj)
         {
             sobj = null;
             if (SerializableTypeMap.ContainsValue(nsType) == false) return false;
@@ -232,7 +232,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
         /// Gets the drawing value back from a wrapper through its public Data property. Returns
         /// false when sType is not a wrapper key.
         /// </summary>
-        internal static bool TryGetNonSeriliazableObject(Type sType, object sobj, out object nsobj)
+        internal static bool TryGetNonSerializableObject(Type sType, object sobj, out object nsobj)
         {
             nsobj = null;
             Type tObj = null;

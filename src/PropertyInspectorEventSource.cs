@@ -64,7 +64,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
 
       // The palette node must be started before the check below, so a change made while a property
       // node is active still opens the palette group first.
-      CreatePropertyPalatteNode();
+      CreatePropertyPaletteNode();
 
       // While a property dialog is open, the edit belongs to that dialog's node and is not
       // recorded as a separate item.
@@ -88,7 +88,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
       if (!CheckParent(e.ParentWindow))
         return;
 
-      CreatePropertyPalatteNode();
+      CreatePropertyPaletteNode();
 
       RecordEventArgs ea = new RecordEventArgs();
 
@@ -159,7 +159,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
     //Property Inspector disply the common properties of current selected objects
     //The logic here create on new node the first time changing highlight (or changing 
     //selected objects) after enternig a new macro node or another Property Inspector node node.
-    private void CreatePropertyPalatteNode()
+    private void CreatePropertyPaletteNode()
     {
       INode node = Util.GetActiveNode();
       if (node == null)

@@ -230,15 +230,15 @@ namespace Autodesk.AutoCAD.MacroRecorder
         // can prompt an ad-hoc selection point.
         protected bool EntSelWillHit(IInvokable ichild)
         {
-            GetPointNode geteptnode = null;
+            GetPointNode gpNode = null;
             if (ichild is GetPointNode)
-                geteptnode = (GetPointNode) ichild;
+                gpNode = (GetPointNode) ichild;
             else
                 return true; // unknown
 
             // Only a stored 3D point can be tested here; anything else is treated as a hit, so
             // playback goes ahead.
-            if ((geteptnode.Data is Point3d) == false)
+            if ((gpNode.Data is Point3d) == false)
                 return true; // unknown
 
             Editor ed = Util.curDoc().Editor;
@@ -247,7 +247,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
             Autodesk.AutoCAD.EditorInput.PromptNestedEntityOptions neo = new PromptNestedEntityOptions("");
             neo.AllowNone = true;
             neo.UseNonInteractivePickPoint = true;
-            neo.NonInteractivePickPoint = geteptnode.RelativePoint;
+            neo.NonInteractivePickPoint = gpNode.RelativePoint;
 
             try {
                 PromptEntityResult pr = ed.GetNestedEntity(neo);

@@ -105,10 +105,10 @@ namespace Autodesk.AutoCAD.MacroRecorder
 		{
 			// CVPORT 1 is the paper space viewport. A view of the other space is only reported, and
 			// playback goes on with OK.
-			bool bIsMdlViewpPort = (short)Application.GetSystemVariable("CVPORT") != 1;
-			if (mView.IsPaperspaceView == bIsMdlViewpPort)
+			bool bIsModelViewport = (short)Application.GetSystemVariable("CVPORT") != 1;
+			if (mView.IsPaperspaceView == bIsModelViewport)
 			{
-				if (bIsMdlViewpPort)
+				if (bIsModelViewport)
 				{
 					Util.print(LocalResources.CANNOT_PLAY_MODEL_SPACE + "\n");
 				}
