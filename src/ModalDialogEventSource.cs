@@ -133,15 +133,15 @@ internal class ModalDialogEventSource : EventSource, IDisposable
         {
             // A window is treated as modal only when its owner is visible but disabled, which is
             // how an owner looks while a modal child runs.
-            IntPtr          previousWindow                         = GetWindow(e.hwnd, (uint)WinCmdFlag.GW_OWNER);
-            if (previousWindow == System.IntPtr.Zero)
+            IntPtr          ownerWindow                            = GetWindow(e.hwnd, (uint)WinCmdFlag.GW_OWNER);
+            if (ownerWindow == System.IntPtr.Zero)
                 return;
 
-            WinStyle        previousDialogWindowStyle              = (WinStyle)GetWindowLong(previousWindow, (int)WinStyleIndex.GWL_STYLE);
-            if (previousDialogWindowStyle == WinStyle.None)
+            WinStyle        ownerWindowStyle                       = (WinStyle)GetWindowLong(ownerWindow, (int)WinStyleIndex.GWL_STYLE);
+            if (ownerWindowStyle == WinStyle.None)
                 return;
 
-            if (isStyleSet(previousDialogWindowStyle, WinStyle.WS_VISIBLE) == true && isStyleSet(previousDialogWindowStyle, WinStyle.WS_DISABLED) == true)
+            if (isStyleSet(ownerWindowStyle, WinStyle.WS_VISIBLE) == true && isStyleSet(ownerWindowStyle, WinStyle.WS_DISABLED) == true)
                 m_dialogStatus                                     = DialogStatus.Modal;
             else
                 m_dialogStatus                                     = DialogStatus.None;
@@ -204,11 +204,11 @@ internal class ModalDialogEventSource : EventSource, IDisposable
 
         // A zero CMDACTIVE means no command is running, so the dialog is not tied to a recorded
         // command.
-        bool isTransparent                                         = Convert.ToInt32(Application.GetSystemVariable("CMDACTIVE")) == 0;
-        if ((RecorderServices.Instance().TaskDialogUtilities.IsDisplayMacroTaskDialog || m_windowStack.Count > 1) || isTransparent == true)
+        bool noCommandActive                                       = Convert.ToInt32(Application.GetSystemVariable("CMDACTIVE")) == 0;
+        if ((RecorderServices.Instance().TaskDialogUtilities.IsDisplayMacroTaskDialog || m_windowStack.Count > 1) || noCommandActive == true)
         {
             m_nModalDialogSkipCount++;
-            if (isTransparent == true)
+            if (noCommandActive == true)
                 m_canIgnoreNextNodes                               = false;
             return;
         }
@@ -226,15 +226,15 @@ internal class ModalDialogEventSource : EventSource, IDisposable
         ModalDialogNode node                                       = new ModalDialogNode(dialogTitle);
         args.Node                                                  = node;
         FireRecordStart(args);
-        INode n                                                    = Util.FindPreviousSibling<IModalDialogNode>(node);
-        if (n == null)
+        INode previousDialogNode                                   = Util.FindPreviousSibling<IModalDialogNode>(node);
+        if (previousDialogNode == null)
             return;
         bool foundCommandLine                                      = false;
         // Pruning happens only when a command-line node lies between the previous dialog node and
         // the new one.
-        for (INode ss                                              = n; ss != null && ss != node; ss = Util.FindNextSibling(ss))
+        for (INode sibling                                         = previousDialogNode; sibling != null && sibling != node; sibling = Util.FindNextSibling(sibling))
         {
-            if (ss is ICommandLineNode)
+            if (sibling is ICommandLineNode)
             {
                 foundCommandLine                                   = true;
                 break;
@@ -244,7 +244,7 @@ internal class ModalDialogEventSource : EventSource, IDisposable
             return;
 
         INode parent                                               = node.Parent;
-        int childIndex                                             = parent.Children.IndexOf(n);
+        int childIndex                                             = parent.Children.IndexOf(previousDialogNode);
         bool done                                                  = false;
         // Removes siblings starting at the previous dialog node up to, but not including, the new
         // node; each removal shifts the next sibling into childIndex.

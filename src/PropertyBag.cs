@@ -654,9 +654,9 @@ namespace Autodesk.AutoCAD.MacroRecorder
                 // A null sub-object result is saved as an empty list, not as null.
                 if (m_data.GetSubentities() != null)
                 {
-                    foreach (SelectedSubObject ctnt in m_data.GetSubentities())
+                    foreach (SelectedSubObject subObject in m_data.GetSubentities())
                     {
-                        selSubEnts.Add(new SerializableSelectedSubObject(ctnt));
+                        selSubEnts.Add(new SerializableSelectedSubObject(subObject));
                     }
                 }
                 ExchangeField(0, ref objId, true);
@@ -675,9 +675,9 @@ namespace Autodesk.AutoCAD.MacroRecorder
             if (selectMode == SelectionMethod.SubEntity)
             {
                 List<SelectedSubObject> selList = new List<SelectedSubObject>();
-                foreach (SerializableSelectedSubObject ctnt in selSubEnts)
+                foreach (SerializableSelectedSubObject subObject in selSubEnts)
                 {
-                    selList.Add(ctnt.Data);
+                    selList.Add(subObject.Data);
                 }
                 if (selList.Count > 0)
                 {
@@ -809,9 +809,9 @@ namespace Autodesk.AutoCAD.MacroRecorder
             ListImp<SerializablePoint3d> array = new ListImp<SerializablePoint3d>();
             if (bSave)
             {
-                foreach (Point3d id in m_data)
+                foreach (Point3d point in m_data)
                 {
-                    array.Add(new SerializablePoint3d(id));
+                    array.Add(new SerializablePoint3d(point));
                 }
                 ExchangeField(0, ref array, true);
                 return;

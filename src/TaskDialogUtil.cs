@@ -76,7 +76,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
 				
 			// Saves the old value instead of resetting to false, so a nested Show does not clear
 			// the flag while an outer dialog is still open.
-			bool bSave            = IsDisplayMacroTaskDialog;
+			bool bWasDisplaying   = IsDisplayMacroTaskDialog;
 			IsDisplayMacroTaskDialog = true; //during task dialog show, idle events may get called- 
 									//OPM has a handler that it should not 
 									//execute..so a hack!!
@@ -88,7 +88,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
 			}
 			finally 
 			{
-				IsDisplayMacroTaskDialog = bSave; 
+				IsDisplayMacroTaskDialog = bWasDisplaying; 
 			}
 
 		}
