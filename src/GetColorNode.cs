@@ -46,8 +46,6 @@ namespace Autodesk.AutoCAD.MacroRecorder
             if (status != InvokeStatus.OK)
                 return status;
 
-            InvokeStatus ret = InvokeStatus.OK;
-
             // Enter, cancel, paused steps and any value that is not a Color (typed text, or none
             // after a keyword answer) replay through the base node; only a Color is replayed here.
             if (IsEnter || IsCancel || !(m_data is Color) || this.Paused)
@@ -74,7 +72,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
                 }
             }
 
-            return ret;
+            return InvokeStatus.OK;
         }
         #endregion
 
@@ -128,8 +126,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
             }
             finally
             {
-                NodeModifiedEventArgs ec = new NodeModifiedEventArgs(this, NodeModifiedEventArgs.EventId.Modified);
-                FireNodeModified(ec);
+                FireNodeModified(new NodeModifiedEventArgs(this, NodeModifiedEventArgs.EventId.Modified));
             }
         }
     }  // GetColorNode

@@ -53,8 +53,6 @@ namespace Autodesk.AutoCAD.MacroRecorder
             if (status != InvokeStatus.OK)
                 return status;
 
-            InvokeStatus ret = InvokeStatus.OK;
-
             if (IsEnter || IsCancel || Paused)
                 return await base.InvokeAsyncImp();
 
@@ -66,7 +64,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
             if (Children.Count > 0)
                 return await base.InvokeChildrenAsync();
             else
-                return ret;
+                return InvokeStatus.OK;
         } // InvokeAsyncImp
         #endregion
 
@@ -76,8 +74,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
             {
                 base.Data = value;
 
-                NodeModifiedEventArgs e = new NodeModifiedEventArgs(this, NodeModifiedEventArgs.EventId.Modified);
-                FireNodeModified(e);
+                FireNodeModified(new NodeModifiedEventArgs(this, NodeModifiedEventArgs.EventId.Modified));
             }
         }
 
@@ -142,8 +139,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
             }
             finally
             {
-                NodeModifiedEventArgs e = new NodeModifiedEventArgs(this, NodeModifiedEventArgs.EventId.Modified);
-                FireNodeModified(e);
+                FireNodeModified(new NodeModifiedEventArgs(this, NodeModifiedEventArgs.EventId.Modified));
             }
         }
     }  // GetDistanceNode

@@ -45,7 +45,6 @@ internal class ModalDialogNode : BaseNode, IModalDialogNode
     {
         get
         {
-            ICommandNode cmdNode                                = Parent as ICommandNode;
             return false;
         }
     }

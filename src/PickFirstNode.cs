@@ -53,8 +53,7 @@ internal class PickFirstNode : SelectObjectsNode, IPickfirstNode
 
         if (Paused)
         {
-            ret                                    = await InvokeInteractiveAsync();
-            return ret;
+            return await InvokeInteractiveAsync();
         }
 
         // Fallbacks run in order: interactive pick when paused, inferred selection, recorded
@@ -132,8 +131,7 @@ internal class PickFirstNode : SelectObjectsNode, IPickfirstNode
                     return ret;
                 }
 
-                int j                              = i + 1;
-                for (i = j; i < Children.Count; i++)
+                for (i = i + 1; i < Children.Count; i++)
                 {
                     IInvokable cn                  = Children[i] as IInvokable;
                     if (cn != null)

@@ -38,8 +38,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
                 // dictionary.
                 if (property.Value is JsonObject jValue && jValue.IsCustomType())
                 {
-                    IJsonSerializable value = property.Value.DeserializeFromJson<IJsonSerializable>();
-                    Add(property.Key, value);
+                    Add(property.Key, property.Value.DeserializeFromJson<IJsonSerializable>());
                 }
                 else if (property.Value == null)
                 {
@@ -73,14 +72,12 @@ namespace Autodesk.AutoCAD.MacroRecorder
                         // A plain JSON object is only supported as a string-to-string map. Any
                         // non-string member value makes this deserialization throw.
                         case JsonValueKind.Object:
-                            Dictionary<string, string> dict = property.Value.DeserializeFromJson<Dictionary<string, string>>();
-                            Add(property.Key, dict);
+                            Add(property.Key, property.Value.DeserializeFromJson<Dictionary<string, string>>());
                             break;
                         // A plain JSON array is only supported as a list of longs, such as an id
                         // or integer list.
                         case JsonValueKind.Array:
-                            List<long> list = property.Value.DeserializeFromJson<List<long>>();
-                            Add(property.Key, list);
+                            Add(property.Key, property.Value.DeserializeFromJson<List<long>>());
                             break;
                         // JSON null inside the element and any other kind are skipped, so no entry
                         // is added for that key.
@@ -135,7 +132,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
             }
             else if (value is Enum)
             {
-                this[key] = (Enum)value;
+                this[key] = value;
                 return;
             }
             return;
@@ -315,11 +312,10 @@ namespace Autodesk.AutoCAD.MacroRecorder
             // Saving inserts every field again, so the fields of an earlier save are dropped first.
             m_list.Clear();
             PropExchangeData(true);
-            JsonObject jNode = new JsonObject
+            return new JsonObject
             {
                 ["Fields"] = JsonHelper.SerializeToJson(m_list)
             };
-            return jNode;
         }
 
         public abstract void FromJsonNode(JsonNode jsonNode);

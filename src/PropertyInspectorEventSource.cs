@@ -136,11 +136,9 @@ namespace Autodesk.AutoCAD.MacroRecorder
       int count = 0;
       foreach (EventData ed in events)
       {
-        PropertyInspectorEventSource pin = ed.Sender as PropertyInspectorEventSource;
-        OPMObjectFilterEventSource opm = ed.Sender as OPMObjectFilterEventSource;
         // Counts the queued events that come before any event from this source or the object
         // filter source.
-        if (pin != null || opm != null)
+        if (ed.Sender is PropertyInspectorEventSource || ed.Sender is OPMObjectFilterEventSource)
           break;
         count++;
       }

@@ -147,9 +147,8 @@ namespace Autodesk.AutoCAD.MacroRecorder
                   }
                   if (!found)
                   {
-                     string entityName = opmFilterNode.EntityName;
                      sErrMsg = string.Format(LocalResources.OPMERROR_FILTER_OBJECT_NOT_FOUND,
-                        entityName, Name);
+                        opmFilterNode.EntityName, Name);
                      return WannaContinue(ErrorType.Skippable, sErrMsg);
                   }
                }

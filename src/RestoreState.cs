@@ -39,7 +39,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
 				// not applied for the pause.
 				if (DebugUtil.Verify(macroNode != null) && DebugUtil.Verify(macroNode.State is State))
 				{
-					State state = macroNode.State as State;
+					State state = macroNode.State;
 
 					mbRestoreMacroView = macroNode.RestoreViewAtInput;
 

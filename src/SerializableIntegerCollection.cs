@@ -34,8 +34,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
                 var it = m_data.GetEnumerator();
                 while(it.MoveNext())
                 {
-                    var item = it.Current;
-                    temp.Add(item);
+                    temp.Add(it.Current);
                 }
                 this.ExchangeField(0, ref temp, true);
             }

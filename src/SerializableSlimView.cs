@@ -111,10 +111,9 @@ namespace Autodesk.AutoCAD.MacroRecorder
         public void SetToView(ViewTableRecord vtr) 
         {
             if (vtr == null || ! vtr.IsWriteEnabled) { return; }
-            SerializableSlimView so = new SerializableSlimView(vtr);
             // Without this check, applying a view that already matches would call SetCurrentView
             // again and could set off another view change.
-            if (!Equals(so)) // Prevent recursive updating after SetCurrentView
+            if (!Equals(new SerializableSlimView(vtr))) // Prevent recursive updating after SetCurrentView
             {
                 if (!Util.FuzzEqual(mHeight, vtr.Height))
                 {

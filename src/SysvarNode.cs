@@ -59,8 +59,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
             {
                 return;
             }
-            SysvarStateDisabler s = new SysvarStateDisabler(m_sysvarName);
-            macroNode.StatesStack.SuspendState(s, true);
+            macroNode.StatesStack.SuspendState(new SysvarStateDisabler(m_sysvarName), true);
         }
 
         protected override async Task<InvokeStatus> InvokeAsyncImp()

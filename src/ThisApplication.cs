@@ -28,8 +28,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
 		{
 			// The macro list is saved only on unload, so a session that ends without Terminate
 			// keeps none of its changes.
-			IMacroManager mgr = RecorderServices.Instance().Macros;
-			(mgr as MacroManager).UpdateRegistry();
+			(RecorderServices.Instance().Macros as MacroManager).UpdateRegistry();
 		}
 	}
 }

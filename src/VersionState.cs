@@ -41,15 +41,15 @@ namespace Autodesk.AutoCAD.MacroRecorder
             
             switch(s1)
             {
-                case StateFlag.Recording: v1 = (Version)OverrideValue; break;
-                case StateFlag.Playback: v1 = (Version)OriginalValue; break;
+                case StateFlag.Recording: v1 = OverrideValue; break;
+                case StateFlag.Playback: v1 = OriginalValue; break;
                 case StateFlag.Current: v1 = (Version)Get(); break;
             }
 
             switch (s2)
             {
-                case StateFlag.Recording: v2 = (Version)OverrideValue; break;
-                case StateFlag.Playback: v2 = (Version)OriginalValue; break;
+                case StateFlag.Recording: v2 = OverrideValue; break;
+                case StateFlag.Playback: v2 = OriginalValue; break;
                 case StateFlag.Current: v2 = (Version)Get(); break;
             }
 

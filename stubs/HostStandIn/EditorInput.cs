@@ -439,7 +439,7 @@ namespace Autodesk.AutoCAD.EditorInput
             Point3d pick;
             if (options.UseNonInteractivePickPoint)
                 pick = options.NonInteractivePickPoint;
-            else if (UserInput.Count > 0 && UserInput.Peek() is Point3d answer)
+            else if (UserInput.Count > 0 && UserInput.Peek() is Point3d)
                 pick = (Point3d)UserInput.Dequeue();
             else
                 return new PromptEntityResult(PromptStatus.Cancel, ObjectId.Null);

@@ -37,8 +37,8 @@ namespace Autodesk.AutoCAD.JsonSerializable
                 case Guid _:
                 case Version _:
                     return JsonValue.Create(value.ToString());
-                case string _:
-                    return JsonValue.Create((string)value);
+                case string text:
+                    return JsonValue.Create(text);
                 case IDictionary dictionary:
                     JsonObject obj = new JsonObject();
                     foreach (DictionaryEntry entry in dictionary)
