@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Autodesk.AutoCAD.ApplicationServices.Core;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.Internal;
-using sys = System;
 
 namespace Autodesk.AutoCAD.MacroRecorder
 {
